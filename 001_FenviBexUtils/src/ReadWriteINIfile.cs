@@ -27,9 +27,8 @@ namespace FenviBex.Utils
                 // form of the API.
                 for (int iloop = 0; iloop < iRetVal - 1; iloop++ )
                 {
-                    // The pointer is cast to int here, which only holds a full address in a 32-bit
-                    // process.
-                    rString.Append((char)Marshal.ReadByte(new IntPtr((int)pReturnedString + iloop)));
+                    // Read at an offset from the pointer, so the full address holds in any process.
+                    rString.Append((char)Marshal.ReadByte(pReturnedString, iloop));
                 }
             }
             finally
@@ -54,7 +53,7 @@ namespace FenviBex.Utils
 
                 for (int iloop = 0; iloop < iRetVal - 1; iloop++)
                 {
-                    rString.Append((char)Marshal.ReadByte(new IntPtr((int)pReturnedString + iloop)));
+                    rString.Append((char)Marshal.ReadByte(pReturnedString, iloop));
                 }
             }
             finally

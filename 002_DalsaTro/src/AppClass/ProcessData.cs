@@ -5,7 +5,7 @@ using System.IO;
 using System.Windows;
 using FenviBex;
 using FenviBex.Utils;
-using FenviBex.Utils.JalmetixQRC;
+using JalmetixQRC;
 using DicomImage;
 using FenviBex.Common;
 using SharedLibraries;
