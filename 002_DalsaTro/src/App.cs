@@ -5,6 +5,7 @@ namespace DalsaTro
     using System.Globalization;
     using SharedLibraries;
     using FenviBex.Common;
+    using DalsaTro.AppClass;
     using System.Threading;
     /// <summary>
     /// Interaction logic for App.xaml
@@ -47,7 +48,7 @@ namespace DalsaTro
 					{
 						Args = e.Args;
 						string sMsgMailslot = string.Format("\\\\{0}\\mailslot\\{1}", ".", "DalsaTroMailSlot");
-						csMailSlotClient mailClient = new csMailSlotClient(sMsgMailslot);
+						csMailSlot mailClient = new csMailSlot(sMsgMailslot);
 						mailClient.Connect();
 						// Joins the three values with "|", so "a", "b", "c" becomes "a|b|c".
 						mailClient.WriteMailslot(Args[0] + "|" + Args[1] + "|" + Args[2]);
@@ -57,7 +58,7 @@ namespace DalsaTro
 					else
 					{
 						string sMsgMailslot = string.Format("\\\\{0}\\mailslot\\{1}", ".", "DalsaTroMailSlot");
-						csMailSlotClient mailClient = new csMailSlotClient(sMsgMailslot);
+						csMailSlot mailClient = new csMailSlot(sMsgMailslot);
 						mailClient.Connect();
 						mailClient.WriteMailslot("secondinstance");
 						Thread.Sleep(1000);

@@ -12,7 +12,7 @@ using Infragistics.Windows.Controls.Events;
 using FenviBex.Common;
 using FenviBex.Utils;
 
-using SharedLibraries.ShareTypes;
+using static SharedLibraries.ShareTypes;
 using DalsaTro.AppClass;
 
 namespace DalsaTro
@@ -944,7 +944,7 @@ namespace DalsaTro
                                 // every series of one study goes under the same numbered folder.
                                 string targetStudyPath = System.IO.Path.Combine(System.IO.Path.Combine(settings.UnProcessedFileTempFoler, StudyUIDDic[row.StudyUID] + "0"), row.seriesUID);
                                 targetStudyPath = System.IO.Path.Combine(targetStudyPath, row.SOPUID);
-                                AppClass.ProcessData.CopyDirectoryChangeExtension(uncompressedSeriesUIDFolder.FullName, targetStudyPath, true);
+                                AppClass.ProcessData.CopyDirectoryChangeExtension(uncompressedSeriesUIDFolder.FullName, targetStudyPath, true, ".dcm");
 
                                 FenviBex.Common.Functions.Empty(uncompressedSeriesUIDFolder);
                             }
