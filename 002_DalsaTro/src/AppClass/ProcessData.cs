@@ -660,8 +660,10 @@ namespace DalsaTro.AppClass
                         string basename = Path.GetFileNameWithoutExtension(strFile);
                         string extname = Path.GetExtension(strFile);
                         byte[] chunk = new byte[sizeOfEachFile];
-                        if (fs.Read(chunk, 0, sizeOfEachFile) > 0)
+                        int read = fs.Read(chunk, 0, sizeOfEachFile);
+                        if (read > 0)
                         {
+                            Array.Resize(ref chunk, read);
                             string fn = basename + "." + i.ToString().PadLeft(5, Convert.ToChar("0")) + extname + ".tmp";
                             UserServiceProxy.DataUpload(foldername, fn, chunk);
                         }
