@@ -1,9 +1,11 @@
 /*
  * Stand-in for the Windows kernel32 functions that FenviBex.Utils imports, built as
  * libkernel32.so so that Mono on Linux finds it for DllImport("kernel32"):
- * the private-profile (INI file) functions, working on real INI files.
+ * the private-profile (INI file) functions, working on real INI files, and the mailslot functions.
  * Sections and keys match without case, a path may use '\' as its separator,
  * and the buffers and counts follow the Windows functions that the callers rely on.
+ * Mailslots live in this process: a slot and the handles that write to it are small positive
+ * numbers, and a slot's messages are read in the order they were written.
  */
 #define _GNU_SOURCE
 #include <stdio.h>
@@ -11,6 +13,8 @@
 #include <string.h>
 #include <strings.h>
 #include <ctype.h>
+#include <stdint.h>
+#include <pthread.h>
 
 typedef struct
 {
@@ -296,4 +300,157 @@ int GetPrivateProfileSectionNames(char *buffer, int size, const char *file)
             complete = list_add(buffer, size, &pos, name);
     ini_free(&ini);
     return list_end(buffer, size, pos, complete);
+}
+
+/* Mailslots */
+
+#define INVALID_HANDLE_VALUE ((intptr_t)-1)
+#define MAILSLOT_NO_MESSAGE (-1)
+#define MAX_HANDLES 64
+
+typedef struct Message
+{
+    struct Message *next;
+    int size;
+    char data[];
+} Message;
+
+typedef struct
+{
+    int used;
+    int isSlot;
+    char name[260];
+    Message *first, *last;
+    int count;
+    intptr_t slot; /* a writer's slot, 0 once the slot is closed */
+} Handle;
+
+static Handle handles[MAX_HANDLES]; /* entry 0 stays unused, so handles are positive */
+static pthread_mutex_t handles_lock = PTHREAD_MUTEX_INITIALIZER;
+
+static intptr_t find_slot(const char *name)
+{
+    for (intptr_t i = 1; i < MAX_HANDLES; i++)
+        if (handles[i].used && handles[i].isSlot && strcasecmp(handles[i].name, name) == 0)
+            return i;
+    return 0;
+}
+
+static intptr_t new_handle(int isSlot, const char *name, intptr_t slot)
+{
+    for (intptr_t i = 1; i < MAX_HANDLES; i++)
+        if (!handles[i].used)
+        {
+            memset(&handles[i], 0, sizeof handles[i]);
+            handles[i].used = 1;
+            handles[i].isSlot = isSlot;
+            snprintf(handles[i].name, sizeof handles[i].name, "%s", name);
+            handles[i].slot = slot;
+            return i;
+        }
+    return INVALID_HANDLE_VALUE;
+}
+
+static int is_slot(intptr_t h)
+{
+    return h > 0 && h < MAX_HANDLES && handles[h].used && handles[h].isSlot;
+}
+
+intptr_t CreateMailslot(const char *name, unsigned int maxMessageSize, unsigned int readTimeout, void *security)
+{
+    pthread_mutex_lock(&handles_lock);
+    intptr_t h = find_slot(name) ? INVALID_HANDLE_VALUE : new_handle(1, name, 0);
+    pthread_mutex_unlock(&handles_lock);
+    return h;
+}
+
+/* Opens an open slot's name for writing. */
+intptr_t CreateFile(const char *name, unsigned int access, unsigned int share, void *security,
+                    unsigned int disposition, int flags, void *templateFile)
+{
+    pthread_mutex_lock(&handles_lock);
+    intptr_t slot = find_slot(name);
+    intptr_t h = slot ? new_handle(0, name, slot) : INVALID_HANDLE_VALUE;
+    pthread_mutex_unlock(&handles_lock);
+    return h;
+}
+
+int GetMailslotInfo(intptr_t h, unsigned int *maxMessageSize, int *nextSize, int *messageCount, unsigned int *readTimeout)
+{
+    pthread_mutex_lock(&handles_lock);
+    int ok = is_slot(h);
+    if (ok)
+    {
+        *nextSize = handles[h].first ? handles[h].first->size : MAILSLOT_NO_MESSAGE;
+        *messageCount = handles[h].count;
+    }
+    pthread_mutex_unlock(&handles_lock);
+    return ok;
+}
+
+/* Takes the next message; fails when there is none or it does not fit. */
+int ReadFile(intptr_t h, char *buffer, int size, int *read, void *overlapped)
+{
+    pthread_mutex_lock(&handles_lock);
+    Message *message = is_slot(h) ? handles[h].first : NULL;
+    int ok = message && message->size <= size;
+    if (ok)
+    {
+        memcpy(buffer, message->data, message->size);
+        *read = message->size;
+        handles[h].first = message->next;
+        if (!handles[h].first)
+            handles[h].last = NULL;
+        handles[h].count--;
+        free(message);
+    }
+    pthread_mutex_unlock(&handles_lock);
+    return ok;
+}
+
+/* Adds one message to the writer's slot. */
+int WriteFile(intptr_t h, const char *buffer, int size, int *written, void *overlapped)
+{
+    pthread_mutex_lock(&handles_lock);
+    int ok = h > 0 && h < MAX_HANDLES && handles[h].used && !handles[h].isSlot && handles[h].slot;
+    if (ok)
+    {
+        Handle *slot = &handles[handles[h].slot];
+        Message *message = malloc(sizeof(Message) + size);
+        message->next = NULL;
+        message->size = size;
+        memcpy(message->data, buffer, size);
+        if (slot->last)
+            slot->last->next = message;
+        else
+            slot->first = message;
+        slot->last = message;
+        slot->count++;
+        *written = size;
+    }
+    pthread_mutex_unlock(&handles_lock);
+    return ok;
+}
+
+/* Closes a slot, with its messages, or a writer. */
+int CloseHandle(intptr_t h)
+{
+    pthread_mutex_lock(&handles_lock);
+    int ok = h > 0 && h < MAX_HANDLES && handles[h].used;
+    if (ok && handles[h].isSlot)
+    {
+        while (handles[h].first)
+        {
+            Message *next = handles[h].first->next;
+            free(handles[h].first);
+            handles[h].first = next;
+        }
+        for (intptr_t i = 1; i < MAX_HANDLES; i++)
+            if (handles[i].used && !handles[i].isSlot && handles[i].slot == h)
+                handles[i].slot = 0;
+    }
+    if (ok)
+        handles[h].used = 0;
+    pthread_mutex_unlock(&handles_lock);
+    return ok;
 }
