@@ -10,43 +10,12 @@ using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Runtime.Serialization.Json;
+using System.Text;
 using System.Threading;
+using System.Web.Script.Serialization;
 
 namespace DataService
 {
-    public class ServiceStatus
-    {
-        public bool Success { get; set; }
-        public string Message { get; set; }
-        public string Owner { get; set; }
-    }
-
-    public class ServiceResult<T>
-    {
-        public ServiceStatus Status { get; set; }
-        public T Result { get; set; }
-    }
-
-    public class Patient
-    {
-        public string Birthdate { get; set; }
-        public string MRN { get; set; }
-        public string FirstName { get; set; }
-        public string LastName { get; set; }
-        public string MI { get; set; }
-        public string Sex { get; set; }
-    }
-
-    public class Source
-    {
-        public string source { get; set; }
-        public string mrnprefix { get; set; }
-        public string accprefix { get; set; }
-        public string mrnsuffix { get; set; }
-        public string accsuffix { get; set; }
-    }
-
     public class Server
     {
         private readonly HttpListener m_listener = new HttpListener();
@@ -108,8 +77,7 @@ namespace DataService
                     answer = Status(false, ex.Message);
                 }
                 context.Response.ContentType = "application/json";
-                new DataContractJsonSerializer(answer.GetType()).WriteObject(context.Response.OutputStream, answer);
-                context.Response.Close();
+                context.Response.Close(Encoding.UTF8.GetBytes(new JavaScriptSerializer().Serialize(answer)), false);
             }
         }
 
@@ -144,9 +112,7 @@ namespace DataService
                         return Status(false, "Wrong user name or password.");
                     }
                     m_loggedIn.Add(user);
-                    ServiceStatus status = Status(true, "OK");
-                    status.Owner = string.Join("|", account.Skip(3));
-                    return status;
+                    return new { Success = true, Message = "OK", Owner = string.Join("|", account.Skip(3)) };
                 case "GetSourcedata":
                     return SourceColumn(user, form["Modality"], 2);
                 case "GetMrnPrefix":
@@ -155,12 +121,12 @@ namespace DataService
                     return SourceColumn(user, form["Modality"], 4);
                 case "GetSourceFields":
                     string[] source = m_records.FirstOrDefault(r => r[0] == "source" && r[1] == form["Modality"] && r[2] == form["Source"]);
-                    return Result(user, source == null ? null : new Source
+                    return Result(user, source == null ? null : new
                     {
                         source = source[2], mrnprefix = source[3], accprefix = source[4], mrnsuffix = source[5], accsuffix = source[6]
                     });
                 case "GetDBdata":
-                    return Result(null, m_records.Where(r => r[0] == "patient" && r[1] == form["MRN"]).Select(r => new Patient
+                    return Result(null, m_records.Where(r => r[0] == "patient" && r[1] == form["MRN"]).Select(r => new
                     {
                         MRN = r[1], LastName = r[2], FirstName = r[3], MI = r[4], Birthdate = r[5], Sex = r[6]
                     }).ToList());
@@ -198,13 +164,13 @@ namespace DataService
         /// <summary>
         /// A call for a user (not null) who has not logged in is answered "Expired".
         /// </summary>
-        private ServiceResult<T> Result<T>(string user, T result)
+        private object Result(string user, object result)
         {
             if (user != null && !m_loggedIn.Contains(user))
             {
-                return new ServiceResult<T> { Status = Status(false, "Expired") };
+                return new { Status = Status(false, "Expired") };
             }
-            return new ServiceResult<T> { Status = Status(result != null, result != null ? "OK" : "Not found."), Result = result };
+            return new { Status = Status(result != null, result != null ? "OK" : "Not found."), Result = result };
         }
 
         private string UploadFolder(NameValueCollection form)
@@ -215,7 +181,7 @@ namespace DataService
         /// <summary>
         /// Joins the chunks (name.00001.ext.tmp, ...) in name order into name.ext.
         /// </summary>
-        private static ServiceStatus Merge(string folder)
+        private static object Merge(string folder)
         {
             string[] chunks = Directory.Exists(folder) ? Directory.GetFiles(folder, "*.tmp").OrderBy(f => f, StringComparer.Ordinal).ToArray() : new string[0];
             if (chunks.Length == 0)
@@ -236,9 +202,9 @@ namespace DataService
             return Status(true, "OK");
         }
 
-        private static ServiceStatus Status(bool success, string message)
+        private static object Status(bool success, string message)
         {
-            return new ServiceStatus { Success = success, Message = message };
+            return new { Success = success, Message = message };
         }
     }
 }
