@@ -100,6 +100,26 @@ namespace Tests
         }
 
         [Fact]
+        public void CopyDirectory_ChangesTheExtensionOfFilesInSubfolders_ReportsASubfolderThatFails()
+        {
+            string study = Path.Combine(folder, "study");
+            Directory.CreateDirectory(Path.Combine(study, "01"));
+            File.WriteAllText(Path.Combine(study, "IMAGE_00.pwpk"), "a");
+            File.WriteAllText(Path.Combine(study, "01", "IMAGE_01.pwpk"), "b");
+
+            string unprocessed = Path.Combine(folder, "unprocessed");
+            Assert.True(ProcessData.CopyDirectoryChangeExtension(study, unprocessed, true, ".dcm"));
+            string[] copied = Directory.GetFiles(unprocessed, "*", SearchOption.AllDirectories).Select(f => f.Substring(unprocessed.Length + 1)).OrderBy(f => f).ToArray();
+            Assert.Equal(new[] { Path.Combine("01", "IMAGE_01.dcm"), "IMAGE_00.dcm" }, copied);
+
+            string copy = Path.Combine(folder, "copy");
+            Directory.CreateDirectory(Path.Combine(copy, "01"));
+            File.WriteAllText(Path.Combine(copy, "01", "IMAGE_01.pwpk"), "old");
+            Assert.False(ProcessData.CopyDirectory(study, copy, false));
+            Assert.True(File.Exists(Path.Combine(copy, "IMAGE_00.pwpk")));
+        }
+
+        [Fact]
         public void ExtractStrings_ReadsExplicitVRElements_SkipsSequences_StopsAtPixelData()
         {
             string path = new DicomFile(true)

@@ -31,6 +31,10 @@ namespace FenviBex.Utils
                 {
                     return null;
                 }
+                finally
+                {
+                    sk1.Close();
+                }
             }
         }
 
@@ -45,9 +49,9 @@ namespace FenviBex.Utils
                 // I have to use CreateSubKey 
                 // (create or open it if already exits), 
                 // 'cause OpenSubKey open a subKey as read-only
-                RegistryKey sk1 = rk.CreateSubKey(subKey);
-                // Save the value
-                sk1.SetValue(KeyName.ToUpper(), Value, ValueType);
+                using (RegistryKey sk1 = rk.CreateSubKey(subKey))
+                    // Save the value
+                    sk1.SetValue(KeyName.ToUpper(), Value, ValueType);
 
                 return true;
             }
@@ -66,14 +70,16 @@ namespace FenviBex.Utils
             try
             {
                 RegistryKey rk = baseRegistryKey;
-                RegistryKey sk1 = rk.CreateSubKey(subKey);
-                if (sk1 == null)
+                using (RegistryKey sk1 = rk.CreateSubKey(subKey))
                 {
-                    return true;
-                }
+                    if (sk1 == null)
+                    {
+                        return true;
+                    }
 
-                // Throws if the value does not exist, which is caught and returns false.
-                sk1.DeleteValue(KeyName);
+                    // Throws if the value does not exist, which is caught and returns false.
+                    sk1.DeleteValue(KeyName);
+                }
 
                 return true;
             }

@@ -292,7 +292,7 @@ namespace DalsaTro
                         this.txtSex.Text = plist[0].Sex;
                     }
                 }
-                else
+                else if (data.MRN.Equals(mediaPatient[0].MRN) && data.Name.Equals(mediaPatient[0].Name))
                 {
                     ShowHideJalmetixServerInfo(Visibility.Hidden);
                 }
@@ -446,7 +446,7 @@ namespace DalsaTro
             try
             {
                 var rows = from item in mediaSeries
-                           where string.IsNullOrEmpty(item.seriesUID)
+                           where string.IsNullOrEmpty(item.seriesUID) && item.Selected
                            select item;
 
                 foreach (SeriesClass s in rows)
@@ -521,6 +521,9 @@ namespace DalsaTro
                 this.comboSource.SelectedItem = p.Source;
             }
             else {
+                // Cleared first, so SelectionChanged runs for this study even when index 0 was
+                // already selected.
+                this.comboSource.SelectedIndex = -1;
                 this.comboSource.SelectedIndex = 0;
             }
 
@@ -556,7 +559,7 @@ namespace DalsaTro
             }
             if (plist == null)
             {
-                return false;
+                plist = new List<SharedLibraries.ShareTypes.Patient>();
             }
             if (plist.Count > 0)
             {
@@ -731,7 +734,8 @@ namespace DalsaTro
                     // Listener mode passes the source folder and an "Uploaded" folder under it.
                     // The Select path has already copied files into ProcessTempFoler, so it
                     // processes only that folder.
-                    AppClass.ProcessData.ProcessDCM(folder, settings.ProcessTempFoler, Path.Combine(folder, "Uploaded"));
+                    if (!AppClass.ProcessData.ProcessDCM(folder, settings.ProcessTempFoler, Path.Combine(folder, "Uploaded")))
+                        return;
                 }
                 else
                 {
@@ -830,6 +834,9 @@ namespace DalsaTro
 
 
                                 sin.seriesDesc = descs[0];
+                                // A document (no seriesUID) is the file named by its description in
+                                // the study folder. The path is kept, as the description may be edited.
+                                sin.filepath = Path.Combine(settings.ProcessTempFoler, studyUID, sin.seriesDesc);
                                 sin.DCMNumber = descs[1];
                                 sin.IsStatic = !AppClass.ProcessData.IsDynamicImage(sin.SOPUID);
                                 mediaSeries.Add(sin);
@@ -949,7 +956,7 @@ namespace DalsaTro
                                 FenviBex.Common.Functions.Empty(uncompressedSeriesUIDFolder);
                             }
                             else {
-                                string documentPath = System.IO.Path.Combine(settings.ProcessTempFoler, row.StudyUID) + "\\" + row.seriesDesc;
+                                string documentPath = row.filepath;
                                 FileInfo doc = new FileInfo(documentPath);
                                 // FileInfo.Delete throws on a read-only file, and files copied
                                 // from disc media are often read-only, so the flag is cleared
@@ -1046,6 +1053,9 @@ namespace DalsaTro
         }
         private void worker_RunWorkerCompleted(object sender, System.ComponentModel.RunWorkerCompletedEventArgs e)
         {
+            // An exception in DoWork leaves iExit as it was, so the upload failed.
+            if (e.Error != null)
+                iExit = settings.sendState.sendError;
             // Only on success are the temp folder and zip removed and the button changed to DONE,
             // which closes the window on the next click. On failure Upload stays disabled and only
             // Cancel remains.
@@ -1101,6 +1111,11 @@ namespace DalsaTro
             {
                 mediaSeries.Clear();
                 mediaPatient.Clear();
+                // The earlier selection's studies and copies go, so only this selection is loaded.
+                study.Clear();
+                series.Clear();
+                seriesUIDMap.Clear();
+                AppClass.ProcessData.Empty(settings.ProcessTempFoler);
                 // The subfolder is named by the yyyyMMddHHmmssFFF pattern. FFF drops trailing
                 // zeros, so the length can vary.
                 string subfoldName = System.DateTime.Now.ToString("yyyyMMddHHmmssFFF");

@@ -22,7 +22,7 @@ namespace DalsaTro.AppClass
         //
         public static bool CopyDirectory(string SourcePath, string DestinationPath, bool overwriteexisting)
         {
-            bool ret = false;
+            bool ret = true;
             try
             {
                 SourcePath = SourcePath.EndsWith(@"\") ? SourcePath : SourcePath + @"\";
@@ -45,7 +45,6 @@ namespace DalsaTro.AppClass
                             ret = false;
                     }
                 }
-                ret = true;
             }
             catch (Exception ex)
             {
@@ -56,7 +55,7 @@ namespace DalsaTro.AppClass
 
         public static bool CopyDirectoryChangeExtension(string SourcePath, string DestinationPath, bool overwriteexisting, string extension)
         {
-            bool ret = false;
+            bool ret = true;
             try
             {
                 SourcePath = SourcePath.EndsWith(@"\") ? SourcePath : SourcePath + @"\";
@@ -75,11 +74,10 @@ namespace DalsaTro.AppClass
                     foreach (string drs in Directory.GetDirectories(SourcePath))
                     {
                         DirectoryInfo drinfo = new DirectoryInfo(drs);
-                        if (CopyDirectory(drs, DestinationPath + System.IO.Path.ChangeExtension(drinfo.Name, extension), overwriteexisting) == false)
+                        if (CopyDirectoryChangeExtension(drs, DestinationPath + drinfo.Name, overwriteexisting, extension) == false)
                             ret = false;
                     }
                 }
-                ret = true;
             }
             catch (Exception ex)
             {
@@ -90,7 +88,7 @@ namespace DalsaTro.AppClass
 
         public static bool CopyDirectoryExcludeFolder(string SourcePath, string DestinationPath, bool overwriteexisting, string excludefolder)
         {
-            bool ret = false;
+            bool ret = true;
             try
             {
                 SourcePath = SourcePath.EndsWith(@"\") ? SourcePath : SourcePath + @"\";
@@ -117,7 +115,6 @@ namespace DalsaTro.AppClass
                         }
                     }
                 }
-                ret = true;
             }
             catch (Exception ex)
             {
@@ -130,7 +127,7 @@ namespace DalsaTro.AppClass
 
         public static bool MoveDirectoryExcludeFolder(string SourcePath, string DestinationPath, string excludefolder)
         {
-            bool ret = false;
+            bool ret = true;
             try
             {
                 SourcePath = SourcePath.EndsWith(@"\") ? SourcePath : SourcePath + @"\";
@@ -160,7 +157,6 @@ namespace DalsaTro.AppClass
                         }
                     }
                 }
-                ret = true;
             }
             catch (Exception ex)
             {
@@ -286,15 +282,17 @@ namespace DalsaTro.AppClass
                 return false;
         }
 
-        public static void ProcessDCM(string sourcefolder, string destinationfolder, string excludefolder)
+        public static bool ProcessDCM(string sourcefolder, string destinationfolder, string excludefolder)
         {
             string destinationfolder2 = destinationfolder;
-            ProcessData.CopyDirectory(sourcefolder, destinationfolder2, true);
+            if (!ProcessData.CopyDirectoryExcludeFolder(sourcefolder, destinationfolder2, true, excludefolder))
+                return false;
             if (!ShareTypes.settings.isFromDicomDashboard)
             {
                 DirectoryInfo di = new DirectoryInfo(destinationfolder2);
                 DeleteNonDCMFile(di);
             }
+            return true;
         }
         public static void ProcessDCM(string destinationfolder)
         {
@@ -370,6 +368,7 @@ namespace DalsaTro.AppClass
 
         public static bool CompressDCMFileByQRC(DirectoryInfo root)
         {
+            bool ret = true;
             try
             {
                 FileInfo[] files = null;
@@ -392,10 +391,11 @@ namespace DalsaTro.AppClass
                     foreach (DirectoryInfo dirInfo in subDirs)
                     {
                         // Resursive call for each subdirectory.
-                        CompressDCMFileByQRC(dirInfo);
+                        if (CompressDCMFileByQRC(dirInfo) == false)
+                            ret = false;
                     }
                 }
-                return true;
+                return ret;
             }
             catch
             {
@@ -753,8 +753,8 @@ namespace DalsaTro.AppClass
         // Add specified value to the registry and set to run assembly location 
         public static void SetAutoStart(string keyName, string assemblyLocation)
         {
-            RegistryKey rk = Registry.CurrentUser.CreateSubKey(RUN_LOCATION);
-            rk.SetValue(keyName, assemblyLocation);
+            using (RegistryKey rk = Registry.CurrentUser.CreateSubKey(RUN_LOCATION))
+                rk.SetValue(keyName, assemblyLocation);
         }
 
         public static bool IsAutoStartEnabled(string keyName, string assemblyLocation)
@@ -762,6 +762,7 @@ namespace DalsaTro.AppClass
             RegistryKey rk = Registry.CurrentUser.OpenSubKey(RUN_LOCATION);
             if (rk == null) return false;
             Object regvalue = rk.GetValue(keyName);
+            rk.Close();
             string value = regvalue == null ? null : (string)regvalue;
             if (value == null)
                 return false;
@@ -771,8 +772,8 @@ namespace DalsaTro.AppClass
         // Remove the specific registry after un-autostart the app
         public static void UnSetAutoStart(string keyName)
         {
-            RegistryKey rk = Registry.CurrentUser.CreateSubKey(RUN_LOCATION);
-            rk.DeleteValue(keyName, false);
+            using (RegistryKey rk = Registry.CurrentUser.CreateSubKey(RUN_LOCATION))
+                rk.DeleteValue(keyName, false);
         }
 
         public static bool IsConnectedToInternet()

@@ -7,7 +7,7 @@ namespace DalsaTro.AppClass
 {
     public class csMailSlot
     {
-        Thread readThread;
+        volatile Thread readThread;
 
         public event Action<string> UploadImagesFromSpecificFolder;
 
@@ -125,7 +125,11 @@ namespace DalsaTro.AppClass
 
         public void Close()
         {
+            Thread thread = readThread;
             readThread = null;
+            // The reader ends its pass before its handle is closed.
+            if (thread != null && thread.IsAlive)
+                thread.Join();
 
             MailslotNative.CloseHandle(hMailslot);
             MailslotNative.CloseHandle(hMailslot_Send);
