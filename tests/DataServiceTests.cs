@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Net;
+using System.Net.Security;
 using System.Net.Sockets;
 using DalsaTro.AppClass;
 using FenviBex.Common;
@@ -34,11 +36,16 @@ namespace Tests
             server = new DataService.Server(port, data, Path.Combine(folder, "storage"));
             server.Start();
             File.Delete(iniFile);
+            // DalsaTro trusts the stand-in's self-signed certificate, and no other.
+            byte[] certificate = File.ReadAllBytes(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DataService.cer"));
+            ServicePointManager.ServerCertificateValidationCallback = (sender, cert, chain, errors) =>
+                errors == SslPolicyErrors.None || cert.GetRawCertData().SequenceEqual(certificate);
         }
 
         public void Dispose()
         {
             server.Stop();
+            ServicePointManager.ServerCertificateValidationCallback = null;
             Directory.Delete(folder, true);
             File.Delete(iniFile);
         }

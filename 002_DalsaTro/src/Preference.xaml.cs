@@ -94,7 +94,7 @@ namespace DalsaTro
             if (string.IsNullOrEmpty(ShareTypes.settings.BaseAddressUrl))
             {
                 // Sets a base address before the service call when none is configured.
-                ShareTypes.settings.BaseAddressUrl = "http://www.data-service.example//DataService/dataTransfer";
+                ShareTypes.settings.BaseAddressUrl = "https://www.data-service.example//DataService/dataTransfer";
             }
             status = UserServiceProxy.GetHelpPageURL();
             if (status.Success == true)

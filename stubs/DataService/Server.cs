@@ -1,5 +1,5 @@
-// Stand-in for the Jalmetix data service, which can't be had here: a small HTTP server on
-// 127.0.0.1 that answers every call of DalsaTro's UserServiceProxy (a POST of form fields to
+// Stand-in for the Jalmetix data service, which can't be had here: a small HTTPS server on
+// 127.0.0.1, with its own self-signed certificate for 127.0.0.1 (DataService.cer and .pvk), that answers every call of DalsaTro's UserServiceProxy (a POST of form fields to
 // /JalmetixDataService/dataTransfer/<call>, answered in JSON). Its users, sources, patients and
 // help address come from a data file (data.txt beside it); uploaded chunks are kept in a storage
 // folder, one folder per upload.
@@ -25,7 +25,13 @@ namespace DataService
 
         public Server(int port, string dataFile, string storage)
         {
-            m_listener.Prefixes.Add("http://127.0.0.1:" + port + "/JalmetixDataService/dataTransfer/");
+            m_listener.Prefixes.Add("https://127.0.0.1:" + port + "/JalmetixDataService/dataTransfer/");
+            // Mono's HttpListener takes the port's certificate and key from here; Windows' takes a
+            // netsh binding instead (see the README).
+            string certificates = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), ".mono", "httplistener");
+            Directory.CreateDirectory(certificates);
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DataService.cer"), Path.Combine(certificates, port + ".cer"), true);
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DataService.pvk"), Path.Combine(certificates, port + ".pvk"), true);
             m_records = File.ReadAllLines(dataFile).Where(line => line.Length > 0 && !line.StartsWith("#"))
                 .Select(line => line.Split('|')).ToList();
             m_storage = storage;
@@ -37,7 +43,7 @@ namespace DataService
             string dataFile = args.Length > 1 ? args[1] : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data.txt");
             string storage = args.Length > 2 ? args[2] : Path.Combine(Path.GetTempPath(), "DataServiceStorage");
             new Server(port, dataFile, storage).Start();
-            Console.WriteLine("Data service on http://127.0.0.1:{0}/JalmetixDataService/dataTransfer/ (Ctrl+C stops).", port);
+            Console.WriteLine("Data service on https://127.0.0.1:{0}/JalmetixDataService/dataTransfer/ (Ctrl+C stops).", port);
             Thread.Sleep(Timeout.Infinite);
         }
 

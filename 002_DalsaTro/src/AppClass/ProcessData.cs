@@ -903,7 +903,7 @@ namespace DalsaTro.AppClass
             credentials.Password = password;
             credentials.ServerIP = URL;
             ShareTypes.settings.ServerIP = credentials.ServerIP;
-            ShareTypes.settings.BaseAddressUrl = @"http://" + ShareTypes.settings.ServerIP + "/JalmetixDataService/dataTransfer";
+            ShareTypes.settings.BaseAddressUrl = @"https://" + ShareTypes.settings.ServerIP + "/JalmetixDataService/dataTransfer";
             try
             {
                 ShareTypes.ServiceStatus sret = new ShareTypes.ServiceStatus();
