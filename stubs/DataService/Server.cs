@@ -1,5 +1,6 @@
 // Stand-in for the Jalmetix data service, which can't be had here: a small HTTPS server on
-// 127.0.0.1, with its own self-signed certificate for 127.0.0.1 (DataService.cer and .pvk), that answers every call of DalsaTro's UserServiceProxy (a POST of form fields to
+// 127.0.0.1, with its own self-signed certificate for 127.0.0.1 (DataService.cer and .pvk), that
+// answers every call of DalsaTro's UserServiceProxy (a POST of form fields to
 // /JalmetixDataService/dataTransfer/<call>, answered in JSON). Its users, sources, patients and
 // help address come from a data file (data.txt beside it); uploaded chunks are kept in a storage
 // folder, one folder per upload.
