@@ -30,11 +30,4 @@ namespace FenviBex.Utils
         [DllImport("kernel32", SetLastError = true)]
         public static extern bool CloseHandle(IntPtr hObject);
     }
-
-    public static class Constants
-    {
-        public const uint GENERIC_WRITE = (uint)FileDesiredAccess.GENERIC_WRITE;
-        public const uint FILE_SHARE_READ = (uint)FileShareMode.FILE_SHARE_READ;
-        public const uint OPEN_EXISTING = (uint)FileCreationDisposition.OPEN_EXISTING;
-    }
 }

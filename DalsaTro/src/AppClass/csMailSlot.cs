@@ -29,8 +29,8 @@ namespace DalsaTro.AppClass
             {
                 hMailslot = MailslotNative.CreateMailslot(m_SlotName, 0, MailslotNative.MAILSLOT_WAIT_FOREVER, IntPtr.Zero);
                 hMailslot_Send = MailslotNative.CreateFile(m_SlotName, 
-                                    (FileDesiredAccess)Constants.GENERIC_WRITE, (FileShareMode)Constants.FILE_SHARE_READ, 
-                                    IntPtr.Zero, (FileCreationDisposition)Constants.OPEN_EXISTING, 0, IntPtr.Zero);
+                                    FileDesiredAccess.GENERIC_WRITE, FileShareMode.FILE_SHARE_READ, 
+                                    IntPtr.Zero, FileCreationDisposition.OPEN_EXISTING, 0, IntPtr.Zero);
             }
 
             if( hMailslot.ToInt32() > 0 && hMailslot_Send.ToInt32() > 0 )
