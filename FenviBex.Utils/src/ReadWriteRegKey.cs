@@ -11,8 +11,7 @@ namespace FenviBex.Utils
         /// </summary>
         public static string Read(string subKey, string KeyName, RegistryKey baseRegistryKey)
         {
-            RegistryKey rk = baseRegistryKey;
-            RegistryKey sk1 = rk.OpenSubKey(subKey);
+            RegistryKey sk1 = baseRegistryKey.OpenSubKey(subKey);
 
             // If the RegistrySubKey doesn't exist -> (null)
             if (sk1 == null)
@@ -45,11 +44,10 @@ namespace FenviBex.Utils
         {
             try
             {
-                RegistryKey rk = baseRegistryKey;
                 // I have to use CreateSubKey 
                 // (create or open it if already exits), 
                 // 'cause OpenSubKey open a subKey as read-only
-                using (RegistryKey sk1 = rk.CreateSubKey(subKey))
+                using (RegistryKey sk1 = baseRegistryKey.CreateSubKey(subKey))
                     // Save the value
                     sk1.SetValue(KeyName.ToUpper(), Value, ValueType);
 
@@ -69,8 +67,7 @@ namespace FenviBex.Utils
         {
             try
             {
-                RegistryKey rk = baseRegistryKey;
-                using (RegistryKey sk1 = rk.CreateSubKey(subKey))
+                using (RegistryKey sk1 = baseRegistryKey.CreateSubKey(subKey))
                 {
                     if (sk1 == null)
                     {
