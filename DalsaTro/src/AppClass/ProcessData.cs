@@ -406,12 +406,12 @@ namespace DalsaTro.AppClass
 
         static string GroupDCMByStudySeriesUID(FileInfo fi, ref Dictionary<string, string> studyDic, ref Dictionary<string, string> seriesDic, ref Dictionary<string, string> seriesUIDMap)
         {
-            List<string> ss = new List<string>();
-            Dicom.isDicom(fi.FullName, ref ss);
-            if (ss.Count == 0)
+            List<string> elements = new List<string>();
+            Dicom.isDicom(fi.FullName, ref elements);
+            if (elements.Count == 0)
                 return string.Empty;
-            string x2, x3, x4;
-            string StudyUID = string.Empty;
+            string vr, value, tag;
+            string SOPClassUID = string.Empty;
             string Modality = string.Empty;
             string filename = string.Empty;
             string MRN = string.Empty;
@@ -423,61 +423,60 @@ namespace DalsaTro.AppClass
             string Accession = string.Empty;
             string SeriesUID = string.Empty;
             string SeriesDesc = @"SERIES";
-            foreach (string x in ss)
+            foreach (string element in elements)
             {
-                ExtractStrings(x, out x2, out x3, out x4);
-                switch (x4)
+                ExtractStrings(element, out vr, out value, out tag);
+                switch (tag)
                 {
                     case "00080016":
-                        StudyUID = x3;
+                        SOPClassUID = value;
                         break;
                     case "00100010":
-                        Name = x3.ConvertUnicodeToANSI();
+                        Name = value.ConvertUnicodeToANSI();
                         break;
                     case "00100020":
-                        MRN = x3;
+                        MRN = value;
                         break;
                     case "00100030":
-                        DOB = x3;
+                        DOB = value;
                         break;
                     case "00100040":
-                        Sex = x3;
+                        Sex = value;
                         break;
                     case "00080020":
-                        DATE = x3;
+                        DATE = value;
                         break;
                     case "00080050":
-                        Accession = x3;
+                        Accession = value;
                         break;
                     case "00080060":
-                        Modality = x3;
+                        Modality = value;
                         break;
                     case "00081030":
-                        Desc = x3;
+                        Desc = value;
                         break;
                     case "0020000D": //composite of account ID + studyUID
-                        filename = ShareTypes.settings.OWNER.Split('|')[0] + "~" + x3;
+                        filename = ShareTypes.settings.OWNER.Split('|')[0] + "~" + value;
                         break;
                     case "0020000E":
-                        SeriesUID = x3;
+                        SeriesUID = value;
                         if (!seriesUIDMap.ContainsKey(SeriesUID))
                         {
                             seriesUIDMap.Add(SeriesUID, "0" + seriesUIDMap.Count);
                         }
                         break;
                     case "0008103E":
-                        SeriesDesc = string.IsNullOrEmpty(x3) ? "SERIES" : x3;
+                        SeriesDesc = string.IsNullOrEmpty(value) ? "SERIES" : value;
                         break;
                     default:
                         break;
                 }
             }
             //returns string.Empty if dicom image is invalid
-            if (string.IsNullOrEmpty(MRN) || string.IsNullOrEmpty(Name) || string.IsNullOrEmpty(StudyUID))
+            if (string.IsNullOrEmpty(MRN) || string.IsNullOrEmpty(Name) || string.IsNullOrEmpty(SOPClassUID))
             {
                 return string.Empty;
             }
-            string keystr = filename;
             string foldername = string.Empty;
 
             if (!IsInsideFolder(Path.Combine(ShareTypes.settings.ProcessTempFoler, filename), ShareTypes.settings.ProcessTempFoler))
@@ -497,22 +496,22 @@ namespace DalsaTro.AppClass
             }
             else
             {
-                foldername = Path.Combine(ShareTypes.settings.ProcessTempFoler, keystr);
+                foldername = Path.Combine(ShareTypes.settings.ProcessTempFoler, filename);
             }
 
             // handling seriesDic
-            string tempfilename = filename + @"|" + StudyUID + @"\" + seriesUIDMap[SeriesUID];
-            if (!seriesDic.ContainsKey(tempfilename))
+            string serieskey = filename + @"|" + SOPClassUID + @"\" + seriesUIDMap[SeriesUID];
+            if (!seriesDic.ContainsKey(serieskey))
             {
                 string seriesfolder = Path.Combine(foldername, seriesUIDMap[SeriesUID]);
-                string sopfolder = Path.Combine(seriesfolder, StudyUID);
+                string sopfolder = Path.Combine(seriesfolder, SOPClassUID);
                 if (!IsInsideFolder(sopfolder, seriesfolder))
                 {
                     return string.Empty;
                 }
 
                 string SerieStr = SeriesDesc + @"|1";
-                seriesDic.Add(tempfilename, SerieStr);
+                seriesDic.Add(serieskey, SerieStr);
                 // create series folder
 
                 foldername = sopfolder;
@@ -521,18 +520,18 @@ namespace DalsaTro.AppClass
             }
             else
             {
-                int index = Convert.ToUInt16(seriesDic[tempfilename].Split('|')[1]) + 1;
+                int index = Convert.ToUInt16(seriesDic[serieskey].Split('|')[1]) + 1;
                 string SerieStr = SeriesDesc + @"|" + index;
-                seriesDic[tempfilename] = SerieStr;
+                seriesDic[serieskey] = SerieStr;
 
                 //proper foldername
-                string studystr = tempfilename.Split('\\')[0];
-                string sopstr = tempfilename.Split('\\')[1];
+                string studystr = serieskey.Split('\\')[0];
+                string seriesstr = serieskey.Split('\\')[1];
                 string studyfilename = studystr.Split('|')[0];
-                string orgstudyUID = studystr.Split('|')[1];
+                string orgSOPClassUID = studystr.Split('|')[1];
                 string foldername1 = Path.Combine(ShareTypes.settings.ProcessTempFoler, studyfilename);
-                string foldername2 = Path.Combine(foldername1, sopstr);
-                foldername = Path.Combine(foldername2, orgstudyUID);
+                string foldername2 = Path.Combine(foldername1, seriesstr);
+                foldername = Path.Combine(foldername2, orgSOPClassUID);
             }
             return foldername;
         }
@@ -561,12 +560,12 @@ namespace DalsaTro.AppClass
                         string foldername = GroupDCMByStudySeriesUID(fi, ref studyDic, ref seriesDic, ref seriesUIDMap);
                         if (!string.IsNullOrEmpty(foldername))
                         {
-                            string filnename = "IMAGE_";
+                            string imagename = "IMAGE_";
                             if (FileNumber(foldername) < 10)
-                                filnename += "0" + FileNumber(foldername);
+                                imagename += "0" + FileNumber(foldername);
                             else
-                                filnename += "" + FileNumber(foldername);
-                            string fullname = foldername + @"\" + filnename + ".pwpk";
+                                imagename += "" + FileNumber(foldername);
+                            string fullname = foldername + @"\" + imagename + ".pwpk";
                             if (!File.Exists(fullname))
                                 fi.MoveTo(fullname);
                         }
@@ -576,17 +575,17 @@ namespace DalsaTro.AppClass
 
                     foreach (DirectoryInfo dirInfo in subDirs)
                     {
-                        bool bl = false;
+                        bool isStudyFolder = false;
                         foreach (string dd in studyDic.Keys)
                         {
                             string names = dd.Trim();
                             if (names.Equals(dirInfo.Name))
                             {
-                                bl = true;
+                                isStudyFolder = true;
                                 break;
                             }
                         }
-                        if (!bl)
+                        if (!isStudyFolder)
                         {
                             if (!string.IsNullOrEmpty(dirname))
                                 AdvancedGroupDCM(dirInfo, ref studyDic, ref seriesDic, dirname + "_" + dirInfo.Name, ref seriesUIDMap);
@@ -781,16 +780,16 @@ namespace DalsaTro.AppClass
             int Desc;
             return ExternFunctions.InternetGetConnectedState(out Desc, 0);
         }
-        public static void ExtractStrings(string s1, out string s4, out string s5, out string s11)
+        public static void ExtractStrings(string element, out string vr, out string value, out string tag)
         {
             int Position;
-            Position = s1.IndexOf("//");
-            string prefix = s1.Substring(0, Position);
-            s11 = s1.Substring(0, 8);
-            string subfix = s1.Substring(Position + 2);
-            Position = subfix.IndexOf(":");
-            s4 = subfix.Substring(0, Position).Trim();
-            s5 = subfix.Substring(Position + 1).Trim();
+            Position = element.IndexOf("//");
+            string prefix = element.Substring(0, Position);
+            tag = element.Substring(0, 8);
+            string suffix = element.Substring(Position + 2);
+            Position = suffix.IndexOf(":");
+            vr = suffix.Substring(0, Position).Trim();
+            value = suffix.Substring(Position + 1).Trim();
         }
 
         public static bool MoveToUploadedFolder(string root, bool isCD)
@@ -963,8 +962,8 @@ namespace DalsaTro.AppClass
             else
             {
                 //if not specify it set a default one
-                string desktop = System.Environment.GetFolderPath(System.Environment.SpecialFolder.UserProfile);
-                string dalsaTro = desktop + "\\DalsaTro";
+                string userProfile = System.Environment.GetFolderPath(System.Environment.SpecialFolder.UserProfile);
+                string dalsaTro = userProfile + "\\DalsaTro";
                 if (!Directory.Exists(dalsaTro))
                 {
                     Directory.CreateDirectory(dalsaTro);
