@@ -20,8 +20,7 @@ namespace DalsaTro
 		{
 			// Language folder sits under the per-user application data path.
 			ShareTypes.settings.JalmetixLangFolder = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\JalmetixClient";
-			string CultureInfo = System.Globalization.CultureInfo.CurrentCulture.Name;
-			ShareTypes.settings.CurrentLang = CultureInfo;
+			ShareTypes.settings.CurrentLang = CultureInfo.CurrentCulture.Name;
 		}
 
 		private void App_Startup(object sender, System.Windows.StartupEventArgs e)

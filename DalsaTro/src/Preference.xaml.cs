@@ -88,15 +88,13 @@ namespace DalsaTro
             string url = "https://www.help-portal.example/drive.aspx";
 
 
-            ShareTypes.ServiceStatus status = new ShareTypes.ServiceStatus();
-
             //获取URL连接地址
             if (string.IsNullOrEmpty(ShareTypes.settings.BaseAddressUrl))
             {
                 // Sets a base address before the service call when none is configured.
                 ShareTypes.settings.BaseAddressUrl = "https://www.data-service.example//DataService/dataTransfer";
             }
-            status = UserServiceProxy.GetHelpPageURL();
+            ShareTypes.ServiceStatus status = UserServiceProxy.GetHelpPageURL();
             if (status.Success == true)
             {
                 url = status.Message;

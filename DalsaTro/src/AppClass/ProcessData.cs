@@ -169,8 +169,7 @@ namespace DalsaTro.AppClass
         public static int ProcessFolder(string destinationfolder, ref Dictionary<string, string> study, ref Dictionary<string, string> series, ref Dictionary<string, string> seriesUIDMap)
         {
             DirectoryInfo di = new DirectoryInfo(destinationfolder);
-            Dictionary<string, string> studytemp = new Dictionary<string, string>();
-            studytemp = study;
+            Dictionary<string, string> studytemp = study;
 
             bool b = AdvancedGroupDCM(di, ref studytemp, ref series, "", ref seriesUIDMap);
             //delete unprocessed directory
@@ -208,7 +207,6 @@ namespace DalsaTro.AppClass
             DirectoryInfo di = new DirectoryInfo(destinationfolder);
             BindingList<PatientInfoClass> lispatient = new BindingList<PatientInfoClass>();
             BindingList<SeriesClass> seriesInfo = new BindingList<SeriesClass>();
-            Dictionary<string, string> tempdic = new Dictionary<string, string>();
             foreach (string studyUID in study.Keys)
             {
                 string value = study[studyUID];
@@ -284,20 +282,18 @@ namespace DalsaTro.AppClass
 
         public static bool ProcessDCM(string sourcefolder, string destinationfolder, string excludefolder)
         {
-            string destinationfolder2 = destinationfolder;
-            if (!ProcessData.CopyDirectoryExcludeFolder(sourcefolder, destinationfolder2, true, excludefolder))
+            if (!ProcessData.CopyDirectoryExcludeFolder(sourcefolder, destinationfolder, true, excludefolder))
                 return false;
             if (!ShareTypes.settings.isFromDicomDashboard)
             {
-                DirectoryInfo di = new DirectoryInfo(destinationfolder2);
+                DirectoryInfo di = new DirectoryInfo(destinationfolder);
                 DeleteNonDCMFile(di);
             }
             return true;
         }
         public static void ProcessDCM(string destinationfolder)
         {
-            string destinationfolder2 = destinationfolder;
-            DirectoryInfo di = new DirectoryInfo(destinationfolder2);
+            DirectoryInfo di = new DirectoryInfo(destinationfolder);
             DeleteNonDCMFile(di);
         }
         public static void writeTXT(string tmpfolder, string MRN, string Source, string MRNPrefix, string AccPrefix, bool GenerateNewPatientID,
@@ -650,7 +646,7 @@ namespace DalsaTro.AppClass
                 using (FileStream fs = new FileStream(strFile, FileMode.Open, FileAccess.Read))
                 {
                     if (currentChunk > 0)
-                        fs.Seek((long)(currentChunk * sizeOfEachFile), SeekOrigin.Begin);
+                        fs.Seek(currentChunk * sizeOfEachFile, SeekOrigin.Begin);
                     for (int i = currentChunk + 1; i <= filenumber; i++)
                     {
                         if (stopSending == true)
@@ -663,11 +659,11 @@ namespace DalsaTro.AppClass
                         if (read > 0)
                         {
                             Array.Resize(ref chunk, read);
-                            string fn = basename + "." + i.ToString().PadLeft(5, Convert.ToChar("0")) + extname + ".tmp";
+                            string fn = basename + "." + i.ToString().PadLeft(5, '0') + extname + ".tmp";
                             UserServiceProxy.DataUpload(foldername, fn, chunk);
                         }
                         if (sender != null)
-                            ((sender as BackgroundWorker)).ReportProgress((int)(100d / filenumber * i), null);
+                            (sender as BackgroundWorker).ReportProgress((int)(100d / filenumber * i), null);
                     }
                 }
             }
@@ -905,8 +901,7 @@ namespace DalsaTro.AppClass
             ShareTypes.settings.BaseAddressUrl = @"https://" + ShareTypes.settings.ServerIP + "/JalmetixDataService/dataTransfer";
             try
             {
-                ShareTypes.ServiceStatus sret = new ShareTypes.ServiceStatus();
-                sret = UserServiceProxy.Login(credentials);
+                ShareTypes.ServiceStatus sret = UserServiceProxy.Login(credentials);
                 if (!sret.Success)
                 {
                     login = false;
