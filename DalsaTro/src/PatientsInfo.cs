@@ -121,8 +121,8 @@ namespace DalsaTro
                 {
                     if (sourcelist.Status.Message.Equals("Expired"))
                     {
-                        string SessionID = "";
-                        if (AppClass.ProcessData.Login(ref SessionID) == false)
+                        string loginStr = "";
+                        if (AppClass.ProcessData.Login(ref loginStr) == false)
                         {
                             System.Windows.MessageBox.Show("Re-login failed.", "Warning",
                                                            MessageBoxButton.OK, MessageBoxImage.Exclamation);
@@ -350,7 +350,7 @@ namespace DalsaTro
                 }
             }
 
-            BindingList<SeriesClass> laslist = new BindingList<SeriesClass>();
+            BindingList<SeriesClass> seriesList = new BindingList<SeriesClass>();
             foreach (SeriesClass b in rows)
             {
                 SeriesClass c = new SeriesClass();
@@ -360,9 +360,9 @@ namespace DalsaTro
                 c.DCMNumber = b.DCMNumber;
                 c.Selected = b.Selected;
                 c.SOPUID = b.SOPUID;
-                laslist.Add(c);
+                seriesList.Add(c);
             }
-            return laslist;
+            return seriesList;
         }
 
         private void DRP_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
@@ -394,9 +394,6 @@ namespace DalsaTro
             SeriesClass sc = (SeriesClass)row.DataItem;
             if (e.Cell.Field.Name == "Selected")
             {
-
-                string StudyUID = sc.StudyUID;
-
                 //that is not a document
                 if (!string.IsNullOrEmpty(sc.seriesUID))
                 {
@@ -423,7 +420,6 @@ namespace DalsaTro
             }
             else if (e.Cell.Field.Name == "seriesDesc")
             {
-                string StudyUID = sc.StudyUID;
                 // Only document descriptions are written back, and only to the first match. That
                 // description becomes part of the copied file name in renameDocumentFiles.
                 if (string.IsNullOrEmpty(sc.seriesUID))
@@ -453,10 +449,10 @@ namespace DalsaTro
                 {
                     string filename = s.filepath;
                     string extension = Path.GetExtension(filename);
-                    int path = filename.LastIndexOf('\\');
+                    int lastSeparator = filename.LastIndexOf('\\');
                     // This requires a backslash after the first character of the path, so bare
                     // file names are skipped.
-                    if (path > 0)
+                    if (lastSeparator > 0)
                     {
                         string seriesDesc = s.seriesDesc;
                         string studypath = System.IO.Path.Combine(settings.ProcessTempFoler, s.StudyUID);
@@ -503,7 +499,7 @@ namespace DalsaTro
 
         private bool activeStudy(PatientInfoClass p)
         {
-            bool foundIndex = false;
+            bool found = false;
 
             // This key must be set before the source combo and the prefix and suffix boxes change
             // below, because their handlers find the record to update through getPatientRecord,
@@ -570,7 +566,7 @@ namespace DalsaTro
                 this.txtlastname.Text = plist[0].LastName;
                 this.txtMI.Text = plist[0].MI;
                 this.txtSex.Text = plist[0].Sex;
-                foundIndex = true;
+                found = true;
             }
             else
             {
@@ -581,7 +577,7 @@ namespace DalsaTro
                 this.txtMI.Text = "";
                 this.txtSex.Text = "";
                 ShowHideJalmetixServerInfo(Visibility.Hidden);
-                foundIndex = false;
+                found = false;
 
             }
             // Every activation flips Selected instead of setting it, so activating the same record
@@ -594,7 +590,7 @@ namespace DalsaTro
             {
                 p.Selected = false;
             }
-            return foundIndex;
+            return found;
         }
 
         private void rbStatic_Checked(object sender, RoutedEventArgs e)
@@ -750,20 +746,19 @@ namespace DalsaTro
                     if (iResult == 1)
                     {
                         m_rootDir = new DirectoryInfo(settings.ProcessTempFoler);
-                        foreach (string sKey in study.Keys)
+                        foreach (string studyUID in study.Keys)
                         {
-                            string studyUID = sKey;
-                            string tempData = study[sKey];
+                            string tempData = study[studyUID];
                             // The study value is pipe-separated:
                             // MRN|Name|DOB|Sex|Accession|Modality|Description|StudyDate. Fewer
                             // than 8 fields throws an IndexOutOfRangeException.
-                            string[] students = tempData.Split('|');
+                            string[] studyFields = tempData.Split('|');
 
 
                             PatientInfoClass pic = new PatientInfoClass();
                             pic.StudyUID = studyUID;
-                            pic.MRN = students[0];
-                            string sName = students[1];
+                            pic.MRN = studyFields[0];
+                            string sName = studyFields[1];
                             pic.Name = sName;
                             // The name uses the DICOM ^ form. DOE^JOHN^A gives Last DOE, First
                             // JOHN and MI A. Any missing part becomes "".
@@ -772,7 +767,7 @@ namespace DalsaTro
                             pic.FirstName = names.Length >= 2 ? names[1] : "";
                             pic.MI = names.Length >= 3 ? names[2] : "";
 
-                            string sDOB = students[2];
+                            string sDOB = studyFields[2];
                             // Only eight-character values are reformatted, so 19800102 becomes
                             // 1980-01-02. Other lengths are shown as they are.
                             if (sDOB.Length == 8)
@@ -780,16 +775,16 @@ namespace DalsaTro
                                 sDOB = string.Format("{0}-{1}-{2}", sDOB.Substring(0, 4), sDOB.Substring(4, 2), sDOB.Substring(6, 2));
                             }
                             pic.DOB = sDOB;
-                            pic.Sex = students[3];
+                            pic.Sex = studyFields[3];
                             pic.Temfolder = Path.Combine(settings.ProcessTempFoler, studyUID, this.m_sendToServerFoldername);
                             pic.Subfolder = studyUID;
                             pic.Selected = false;
                             pic.GenerateNewPatientID = true;
-                            pic.Accession = students[4];
-                            pic.Modality = students[5];
-                            pic.DESC = students[6];
+                            pic.Accession = studyFields[4];
+                            pic.Modality = studyFields[5];
+                            pic.DESC = studyFields[6];
 
-                            string studyDate = students[7];
+                            string studyDate = studyFields[7];
                             if (studyDate.Length == 8)
                             {
                                 studyDate = string.Format("{0}-{1}-{2}", studyDate.Substring(0, 4), studyDate.Substring(4, 2), studyDate.Substring(6, 2));
@@ -829,8 +824,7 @@ namespace DalsaTro
                                 sin.SOPUID = ss[0].Split('|')[1];
                                 sin.seriesUID = ss[1];
 
-                                string des = series[s];
-                                string[] descs = des.Split('|');
+                                string[] descs = series[s].Split('|');
 
 
                                 sin.seriesDesc = descs[0];
@@ -967,8 +961,7 @@ namespace DalsaTro
                         }
                         AppClass.ProcessData.CompressDCMFileByQRC(m_rootDir);
                         outputzipname = settings.TEMPPATH + "DalsaTro_00_IMAGE.ZIP";
-                        string inputFile = settings.ProcessTempFoler;
-                        AppClass.ProcessData.DoCompress(outputzipname, inputFile);
+                        AppClass.ProcessData.DoCompress(outputzipname, settings.ProcessTempFoler);
 
                         //progress bar display
                         progressBar1.Visibility = Visibility.Visible;
@@ -1036,12 +1029,12 @@ namespace DalsaTro
                 return;
             }
 
-            string SOPMapFile = "";
+            string foldername = "";
             // The worker is passed along so that SendFiles can report progress to
             // worker_ProgressChanged. Merging runs only if the send succeeds.
-            if (AppClass.ProcessData.SendFiles(outputzipname, m_sendToServerFoldername, 0, ref SOPMapFile, sender))
+            if (AppClass.ProcessData.SendFiles(outputzipname, m_sendToServerFoldername, 0, ref foldername, sender))
             {
-                if (AppClass.ProcessData.MergeFiles(SOPMapFile))
+                if (AppClass.ProcessData.MergeFiles(foldername))
                     iExit = settings.sendState.success;
                 else
                     iExit = settings.sendState.mergeError;
@@ -1121,7 +1114,7 @@ namespace DalsaTro
                 string subfoldName = System.DateTime.Now.ToString("yyyyMMddHHmmssFFF");
                 string newFoldPath = Path.Combine(settings.ProcessTempFoler, subfoldName);
                 Directory.CreateDirectory(newFoldPath); 
-                string docFolderPath = Environment.GetFolderPath(Environment.SpecialFolder.CDBurning);
+                string cdBurningPath = Environment.GetFolderPath(Environment.SpecialFolder.CDBurning);
                 string FolderPaths = ffDialog.SelectedPaths;
                 // SelectedPaths is null for a single pick, which may be a file or a folder.
                 // Otherwise it holds file paths separated by ';'. Entries that are not files are
@@ -1132,10 +1125,10 @@ namespace DalsaTro
                     string path = ffDialog.SelectedPath;
                     // Paths in the Windows CD burning staging folder are mapped to the current CD
                     // drive, so files are read from the disc itself.
-                    if (path.Contains(docFolderPath))
+                    if (path.Contains(cdBurningPath))
                     {
                         string currentCd = FenviBex.Common.Functions.ReturnCDDrive();
-                        path = path.Replace(docFolderPath, currentCd);
+                        path = path.Replace(cdBurningPath, currentCd);
                     }
                     if (!Directory.Exists(path) && File.Exists(path))
                     {
@@ -1159,10 +1152,10 @@ namespace DalsaTro
                         if (File.Exists(path))
                         {
                             string fileName = Path.GetFileName(path);
-                            if (path.Contains(docFolderPath))
+                            if (path.Contains(cdBurningPath))
                             {
                                 string currentCd = FenviBex.Common.Functions.ReturnCDDrive();
-                                path = path.Replace(docFolderPath, currentCd);
+                                path = path.Replace(cdBurningPath, currentCd);
                             }
                             // DataTempFoler becomes the folder of the first file found. It stays
                             // "" if none of the paths is a file.

@@ -624,9 +624,9 @@ namespace DalsaTro.AppClass
         {
             FileInfo fileinfo = new FileInfo(strFile);
             long filesize = fileinfo.Length;
-            double a = (double)filesize / sizeOfEachFile;
-            filenumber = (int)a;
-            if (a % 10 != 0)
+            double chunks = (double)filesize / sizeOfEachFile;
+            filenumber = (int)chunks;
+            if (chunks % 10 != 0)
                 filenumber++;
 
             if (string.IsNullOrEmpty(foldername)) //not foldername available yet
