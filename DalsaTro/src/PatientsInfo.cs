@@ -176,12 +176,12 @@ namespace DalsaTro
 
                 this.comboSource.ItemsSource = sourcelist.Result;
 
-                // In listener mode the files are already in DataTempFoler, so Select is hidden and
+                // In listener mode the files are already in DataTempFolder, so Select is hidden and
                 // the data loads at once. Upload stays off if no patient was found.
                 if (SharedLibraries.ShareTypes.settings.isDicomListener)
                 {
                     btnSelect.Visibility = Visibility.Hidden;
-                    loadData(SharedLibraries.ShareTypes.settings.DataTempFoler);
+                    loadData(SharedLibraries.ShareTypes.settings.DataTempFolder);
                     if (this.mediaPatient.Count == 0)
                     {
                         btnPost.IsEnabled = false;
@@ -455,7 +455,7 @@ namespace DalsaTro
                     if (lastSeparator > 0)
                     {
                         string seriesDesc = s.seriesDesc;
-                        string studypath = System.IO.Path.Combine(settings.ProcessTempFoler, s.StudyUID);
+                        string studypath = System.IO.Path.Combine(settings.ProcessTempFolder, s.StudyUID);
                         int count = AppClass.ProcessData.FileNumber(studypath);
                         // The count is zero-padded below 10: 3 gives DOCUMENT_03 and 12 gives
                         // DOCUMENT_12. A file Report.pdf with description Scan becomes
@@ -728,24 +728,24 @@ namespace DalsaTro
                 if (!string.IsNullOrEmpty(folder))
                 {
                     // Listener mode passes the source folder and an "Uploaded" folder under it.
-                    // The Select path has already copied files into ProcessTempFoler, so it
+                    // The Select path has already copied files into ProcessTempFolder, so it
                     // processes only that folder.
-                    if (!AppClass.ProcessData.ProcessDCM(folder, settings.ProcessTempFoler, Path.Combine(folder, "Uploaded")))
+                    if (!AppClass.ProcessData.ProcessDCM(folder, settings.ProcessTempFolder, Path.Combine(folder, "Uploaded")))
                         return;
                 }
                 else
                 {
-                    AppClass.ProcessData.ProcessDCM(settings.ProcessTempFoler);
+                    AppClass.ProcessData.ProcessDCM(settings.ProcessTempFolder);
                 }
                 object myLock = new Object();
                 lock (myLock)
                 {
-                    int iResult = AppClass.ProcessData.ProcessFolder(settings.ProcessTempFoler, ref study, ref series, ref seriesUIDMap);
+                    int iResult = AppClass.ProcessData.ProcessFolder(settings.ProcessTempFolder, ref study, ref series, ref seriesUIDMap);
                     // ProcessFolder returns 1 on success and 3 when no DCM files were found. Any
                     // other value is reported as a processing error.
                     if (iResult == 1)
                     {
-                        m_rootDir = new DirectoryInfo(settings.ProcessTempFoler);
+                        m_rootDir = new DirectoryInfo(settings.ProcessTempFolder);
                         foreach (string studyUID in study.Keys)
                         {
                             string tempData = study[studyUID];
@@ -776,7 +776,7 @@ namespace DalsaTro
                             }
                             pic.DOB = sDOB;
                             pic.Sex = studyFields[3];
-                            pic.Temfolder = Path.Combine(settings.ProcessTempFoler, studyUID, this.m_sendToServerFoldername);
+                            pic.Temfolder = Path.Combine(settings.ProcessTempFolder, studyUID, this.m_sendToServerFoldername);
                             pic.Subfolder = studyUID;
                             pic.Selected = false;
                             pic.GenerateNewPatientID = true;
@@ -830,7 +830,7 @@ namespace DalsaTro
                                 sin.seriesDesc = descs[0];
                                 // A document (no seriesUID) is the file named by its description in
                                 // the study folder. The path is kept, as the description may be edited.
-                                sin.filepath = Path.Combine(settings.ProcessTempFoler, studyUID, sin.seriesDesc);
+                                sin.filepath = Path.Combine(settings.ProcessTempFolder, studyUID, sin.seriesDesc);
                                 sin.DCMNumber = descs[1];
                                 sin.IsStatic = !AppClass.ProcessData.IsDynamicImage(sin.SOPUID);
                                 mediaSeries.Add(sin);
@@ -887,7 +887,7 @@ namespace DalsaTro
                         // The order matters here. Documents are copied under their new names
                         // first, then each study's text file is written, then unselected series
                         // are removed, and only then is the tree compressed. The zip therefore
-                        // holds exactly what is left in ProcessTempFoler.
+                        // holds exactly what is left in ProcessTempFolder.
                         renameDocumentFiles();
                         foreach (PatientInfoClass pinfo in mediaPatient)
                         {
@@ -902,7 +902,7 @@ namespace DalsaTro
                             }
                             // The name is rebuilt in ^ form with empty parts dropped, so DOE^JOHN
                             // is written for a patient with no MI.
-                            AppClass.ProcessData.writeTXT(Path.Combine(settings.ProcessTempFoler, pinfo.Subfolder),
+                            AppClass.ProcessData.writeTXT(Path.Combine(settings.ProcessTempFolder, pinfo.Subfolder),
                                 pinfo.MRN,
                                 pinfo.Source == null? "" : pinfo.Source,
                                 pinfo.MRNprefix == null ? "" : pinfo.MRNprefix,
@@ -925,7 +925,7 @@ namespace DalsaTro
                         Dictionary<string, int> StudyUIDDic = new Dictionary<string, int>();
                         int folderStart = 0;
                         // Unselected image series are moved out of the upload tree. Each is copied
-                        // to UnProcessedFileTempFoler\<n>0\seriesUID\SOPUID and its source folder
+                        // to UnProcessedFileTempFolder\<n>0\seriesUID\SOPUID and its source folder
                         // is then emptied. Here n counts studies in the order their first
                         // unselected series is met, so the first study gets folder 00 and the
                         // second gets 10.
@@ -938,12 +938,12 @@ namespace DalsaTro
                                     StudyUIDDic.Add(row.StudyUID, folderStart++);
                                 }
 
-                                string SeriesUIDfolderPath = System.IO.Path.Combine(System.IO.Path.Combine(settings.ProcessTempFoler, row.StudyUID), row.seriesUID);
+                                string SeriesUIDfolderPath = System.IO.Path.Combine(System.IO.Path.Combine(settings.ProcessTempFolder, row.StudyUID), row.seriesUID);
                                 SeriesUIDfolderPath = System.IO.Path.Combine(SeriesUIDfolderPath, row.SOPUID);
                                 DirectoryInfo uncompressedSeriesUIDFolder = new DirectoryInfo(SeriesUIDfolderPath);
                                 // StudyUIDDic gives each study its index among unselected rows, so
                                 // every series of one study goes under the same numbered folder.
-                                string targetStudyPath = System.IO.Path.Combine(System.IO.Path.Combine(settings.UnProcessedFileTempFoler, StudyUIDDic[row.StudyUID] + "0"), row.seriesUID);
+                                string targetStudyPath = System.IO.Path.Combine(System.IO.Path.Combine(settings.UnProcessedFileTempFolder, StudyUIDDic[row.StudyUID] + "0"), row.seriesUID);
                                 targetStudyPath = System.IO.Path.Combine(targetStudyPath, row.SOPUID);
                                 AppClass.ProcessData.CopyDirectoryChangeExtension(uncompressedSeriesUIDFolder.FullName, targetStudyPath, true, ".dcm");
 
@@ -961,7 +961,7 @@ namespace DalsaTro
                         }
                         AppClass.ProcessData.CompressDCMFileByQRC(m_rootDir);
                         outputzipname = settings.TEMPPATH + "DalsaTro_00_IMAGE.ZIP";
-                        AppClass.ProcessData.DoCompress(outputzipname, settings.ProcessTempFoler);
+                        AppClass.ProcessData.DoCompress(outputzipname, settings.ProcessTempFolder);
 
                         //progress bar display
                         progressBar1.Visibility = Visibility.Visible;
@@ -1056,7 +1056,7 @@ namespace DalsaTro
             {
                 this.textSend.Text = "Loading Successful...";
 
-                AppClass.ProcessData.Empty(settings.ProcessTempFoler);
+                AppClass.ProcessData.Empty(settings.ProcessTempFolder);
                 this.btnPost.Content = "DONE";
                 this.btnPost.IsEnabled = true;
                 this.btnCancel.Visibility = Visibility.Hidden;
@@ -1099,7 +1099,7 @@ namespace DalsaTro
         {
             AppClass.ProcessData.getDefaultFolder();
             FileFolderDialog ffDialog = new FileFolderDialog();
-            ffDialog.SelectedPath = settings.DataTempFoler;
+            ffDialog.SelectedPath = settings.DataTempFolder;
             if (ffDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
                 mediaSeries.Clear();
@@ -1108,11 +1108,11 @@ namespace DalsaTro
                 study.Clear();
                 series.Clear();
                 seriesUIDMap.Clear();
-                AppClass.ProcessData.Empty(settings.ProcessTempFoler);
+                AppClass.ProcessData.Empty(settings.ProcessTempFolder);
                 // The subfolder is named by the yyyyMMddHHmmssFFF pattern. FFF drops trailing
                 // zeros, so the length can vary.
                 string subfoldName = System.DateTime.Now.ToString("yyyyMMddHHmmssFFF");
-                string newFoldPath = Path.Combine(settings.ProcessTempFoler, subfoldName);
+                string newFoldPath = Path.Combine(settings.ProcessTempFolder, subfoldName);
                 Directory.CreateDirectory(newFoldPath); 
                 string cdBurningPath = Environment.GetFolderPath(Environment.SpecialFolder.CDBurning);
                 string FolderPaths = ffDialog.SelectedPaths;
@@ -1134,18 +1134,18 @@ namespace DalsaTro
                     {
                         String fileName = Path.GetFileName(path);
                         File.Copy(path, newFoldPath + "\\" + fileName, true);
-                        settings.DataTempFoler = Path.GetDirectoryName(path);
+                        settings.DataTempFolder = Path.GetDirectoryName(path);
                     }
                     else
                     {
-                        settings.DataTempFoler = path;
+                        settings.DataTempFolder = path;
                         AppClass.ProcessData.CopyDirectory(path, newFoldPath, true);
                     }
                 }
                 else {
 
                     string[] paths = FolderPaths.Split(';');
-                    string DataTempFoler = "";
+                    string DataTempFolder = "";
                     for (int i =0; i< paths.Length; i++)
                     {
                         string path = paths[i];
@@ -1157,18 +1157,18 @@ namespace DalsaTro
                                 string currentCd = FenviBex.Common.Functions.ReturnCDDrive();
                                 path = path.Replace(cdBurningPath, currentCd);
                             }
-                            // DataTempFoler becomes the folder of the first file found. It stays
+                            // DataTempFolder becomes the folder of the first file found. It stays
                             // "" if none of the paths is a file.
-                            if (string.IsNullOrEmpty( DataTempFoler))
-                                 DataTempFoler = Path.GetDirectoryName(path);
+                            if (string.IsNullOrEmpty( DataTempFolder))
+                                 DataTempFolder = Path.GetDirectoryName(path);
 
                             File.Copy(path, newFoldPath + "\\" + fileName, true);
                         }
                     }
-                    settings.DataTempFoler = DataTempFoler;
+                    settings.DataTempFolder = DataTempFolder;
                 }
                 this.saveFolder();
-                // Called without a folder, so only the copies already placed in ProcessTempFoler
+                // Called without a folder, so only the copies already placed in ProcessTempFolder
                 // are processed.
                 loadData();
 
@@ -1183,7 +1183,7 @@ namespace DalsaTro
         {
             string inipath = FenviBex.Common.Functions.GetWinTempPath() + "DalsaTro.ini";
             // The folder path is stored encrypted under Default Work Folder in DalsaTro.ini.
-            string DefaultWorkFolder = FenviBex.Utils.CryptorEngine.Encrypt(settings.DataTempFoler, true);
+            string DefaultWorkFolder = FenviBex.Utils.CryptorEngine.Encrypt(settings.DataTempFolder, true);
             FenviBex.Utils.ReadWriteINIfile.SaveSectionValue(settings.DATA_TRANSFER, "Default Work Folder", DefaultWorkFolder, inipath);
         }
         #endregion

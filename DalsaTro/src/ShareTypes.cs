@@ -23,13 +23,13 @@ namespace SharedLibraries
             public static string UserName;
             public static string PassWord;
             public static string OWNER = string.Empty;
-            public static string DataTempFoler;
+            public static string DataTempFolder;
             /// <summary>
             /// The temp folder, with its trailing separator.
             /// </summary>
             public static string TEMPPATH = Path.GetTempPath();
-            public static string ProcessTempFoler = Path.Combine(TEMPPATH, "DalsaTroProcess");
-            public static string UnProcessedFileTempFoler = Path.Combine(TEMPPATH, "DalsaTroUnProcessed");
+            public static string ProcessTempFolder = Path.Combine(TEMPPATH, "DalsaTroProcess");
+            public static string UnProcessedFileTempFolder = Path.Combine(TEMPPATH, "DalsaTroUnProcessed");
             public static bool isFromDicomDashboard;
             public static bool isDicomListener;
             public static bool bUploadOpen;

@@ -92,7 +92,7 @@ namespace DalsaTro
                 }
                 ShareTypes.settings.isDicomListener = true;
                 ShareTypes.settings.isFromDicomDashboard = true;
-                ShareTypes.settings.DataTempFoler = folder;
+                ShareTypes.settings.DataTempFolder = folder;
                 OpenUpload();
             }));
         }

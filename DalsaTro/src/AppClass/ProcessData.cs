@@ -174,7 +174,7 @@ namespace DalsaTro.AppClass
             bool b = AdvancedGroupDCM(di, ref studytemp, ref series, "", ref seriesUIDMap);
             //delete unprocessed directory
 
-            DirectoryInfo dit = new DirectoryInfo(ShareTypes.settings.ProcessTempFoler);
+            DirectoryInfo dit = new DirectoryInfo(ShareTypes.settings.ProcessTempFolder);
             DirectoryInfo[] studyfolders = dit.GetDirectories();
             IEnumerable<DirectoryInfo> ds = studyfolders.Where(d => !studytemp.Keys.Any(p => p.Equals(d.Name)));
             foreach (DirectoryInfo folder in ds)
@@ -183,7 +183,7 @@ namespace DalsaTro.AppClass
             }
 
             //delete unprocessed file
-            string[] files = System.IO.Directory.GetFiles(ShareTypes.settings.ProcessTempFoler);
+            string[] files = System.IO.Directory.GetFiles(ShareTypes.settings.ProcessTempFolder);
 
             foreach (string file in files)
             {
@@ -227,7 +227,7 @@ namespace DalsaTro.AppClass
                 }
                 pinfo.DOB = dob;
                 pinfo.Sex = mrnname[3];
-                pinfo.Temfolder = Path.Combine(ShareTypes.settings.ProcessTempFoler, studyUID, sendToServerFoldername);
+                pinfo.Temfolder = Path.Combine(ShareTypes.settings.ProcessTempFolder, studyUID, sendToServerFoldername);
 
                 pinfo.Subfolder = studyUID;
                 pinfo.Selected = false;
@@ -475,7 +475,7 @@ namespace DalsaTro.AppClass
             }
             string foldername = string.Empty;
 
-            if (!IsInsideFolder(Path.Combine(ShareTypes.settings.ProcessTempFoler, filename), ShareTypes.settings.ProcessTempFoler))
+            if (!IsInsideFolder(Path.Combine(ShareTypes.settings.ProcessTempFolder, filename), ShareTypes.settings.ProcessTempFolder))
             {
                 return string.Empty;
             }
@@ -486,13 +486,13 @@ namespace DalsaTro.AppClass
                 string StudyStr = MRN + "|" + Name + "|" + DOB + "|" + Sex + "|" + Accession + "|" + Modality + "|" + Desc + "|" + DATE;
                 studyDic.Add(filename, StudyStr);
                 // create study folder
-                foldername = Path.Combine(ShareTypes.settings.ProcessTempFoler, filename);
+                foldername = Path.Combine(ShareTypes.settings.ProcessTempFolder, filename);
                 if (!Directory.Exists(foldername))
                     Directory.CreateDirectory(foldername);
             }
             else
             {
-                foldername = Path.Combine(ShareTypes.settings.ProcessTempFoler, filename);
+                foldername = Path.Combine(ShareTypes.settings.ProcessTempFolder, filename);
             }
 
             // handling seriesDic
@@ -525,7 +525,7 @@ namespace DalsaTro.AppClass
                 string seriesstr = serieskey.Split('\\')[1];
                 string studyfilename = studystr.Split('|')[0];
                 string orgSOPClassUID = studystr.Split('|')[1];
-                string foldername1 = Path.Combine(ShareTypes.settings.ProcessTempFoler, studyfilename);
+                string foldername1 = Path.Combine(ShareTypes.settings.ProcessTempFolder, studyfilename);
                 string foldername2 = Path.Combine(foldername1, seriesstr);
                 foldername = Path.Combine(foldername2, orgSOPClassUID);
             }
@@ -702,8 +702,8 @@ namespace DalsaTro.AppClass
                     File.SetAttributes(f, FileAttributes.Normal);
                     File.Delete(f);
                 }
-                if (!foldername.Equals(ShareTypes.settings.DataTempFoler) && !foldername.Equals(ShareTypes.settings.ProcessTempFoler)
-                    && !foldername.Equals(ShareTypes.settings.UnProcessedFileTempFoler))
+                if (!foldername.Equals(ShareTypes.settings.DataTempFolder) && !foldername.Equals(ShareTypes.settings.ProcessTempFolder)
+                    && !foldername.Equals(ShareTypes.settings.UnProcessedFileTempFolder))
                 {
                     Directory.Delete(foldername);
                 }
@@ -731,7 +731,7 @@ namespace DalsaTro.AppClass
                         File.Delete(f);
                     }
                 }
-                if (!foldername.Equals(ShareTypes.settings.DataTempFoler) && !foldername.Equals(ShareTypes.settings.ProcessTempFoler) && !foldername.Contains(excludeFolder))
+                if (!foldername.Equals(ShareTypes.settings.DataTempFolder) && !foldername.Equals(ShareTypes.settings.ProcessTempFolder) && !foldername.Contains(excludeFolder))
                 {
                     Directory.Delete(foldername);
 
@@ -952,7 +952,7 @@ namespace DalsaTro.AppClass
             string strh = CryptorEngine.Decrypt(str, true);
             if (!string.IsNullOrEmpty(strh))
             {
-                ShareTypes.settings.DataTempFoler = strh;
+                ShareTypes.settings.DataTempFolder = strh;
             }
             else
             {
@@ -963,7 +963,7 @@ namespace DalsaTro.AppClass
                 {
                     Directory.CreateDirectory(dalsaTro);
                 }
-                ShareTypes.settings.DataTempFoler = dalsaTro;
+                ShareTypes.settings.DataTempFolder = dalsaTro;
             }
         }
         public static string GetIPAddress()
